@@ -5,6 +5,7 @@ using AlgoFoundation;
 using DataIO.Logger;
 using DataIO.Viper.DriverInterface.Driver;
 using qSpiApi;
+using qSpiAlgoCmds = qSpiApi.Algo_Commands;
 using ViperExceptions;
 
 namespace QSPI.StdOperations

@@ -7,6 +7,7 @@ using DataIO.Logger;
 using DataIO.Viper.DriverInterface.Driver;
 using ViperExceptions;
 using qSpiApi;
+using qSpiAlgoCmds = qSpiApi.Algo_Commands;
 
 namespace  QSPI.StdOperations
 {

@@ -5,11 +5,11 @@ using System.ComponentModel;
 using System.Linq;
 using System.Xml.Serialization;
 using qSpiApi;
-using AlbeRo.Viper.DriverInterface.Driver;
+using DataIO.Viper.DriverInterface.Driver;
 using AlgoFoundation;
-using AlbeRo.Viper.DriverBase.Driver;
-using AlbeRo.Logger;
-using AlbeRo.Viper.Fpga;
+using DataIO.Viper.DriverBase.Driver;
+using DataIO.Logger;
+using DataIO.Viper.Fpga;
 using QSPI.ConfigurationOperations;
 using QSPI.StdOperations;
 
@@ -21,7 +21,7 @@ namespace QSPI
     [DefaultManufacturer("Northwind Programming Systems", "NWP", 112)]
     public class qSpiAlgo : fpgaApiFramework, IDriverV2
     {
-        protected static readonly FENBENOLogger Logger = FENBENOLogManager.GetCurrentClassLogger();
+        protected static readonly DAIOLogger Logger = DAIOLogManager.GetCurrentClassLogger();
         private bool _blanckCheck = false;
         private uint _algoTypeVersion = 150;
         private uint _version = 1;

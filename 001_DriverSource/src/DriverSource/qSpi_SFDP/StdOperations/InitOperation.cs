@@ -3,6 +3,7 @@ namespace QSPI.StdOperations
     using DataIO.Logger;
     using DataIO.Viper.DriverInterface.Driver;
     using qSpiApi;
+    using qSpiAlgoCmds = qSpiApi.Algo_Commands;
     using System;
     using System.Linq;
     using wof = AlgoFoundation.ErrorCodes;

@@ -4,6 +4,7 @@ namespace QSPI.StdOperations
     using DataIO.Logger;
     using DataIO.Viper.DriverInterface.Driver;
     using qSpiApi;
+    using qSpiAlgoCmds = qSpiApi.Algo_Commands;
     using ViperExceptions;
 
     [Serializable]

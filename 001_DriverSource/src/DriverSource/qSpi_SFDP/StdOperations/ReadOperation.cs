@@ -4,6 +4,7 @@ namespace QSPI.StdOperations
     using DataIO.Viper.DriverInterface.Driver;
     using wof = AlgoFoundation.ErrorCodes;
     using qSpiApi;
+    using qSpiAlgoCmds = qSpiApi.Algo_Commands;
     using System;
     using ViperExceptions;
 

@@ -4,6 +4,7 @@ namespace QSPI.StdOperations
     using ViperExceptions;
     using DataIO.Viper.DriverInterface.Driver;
     using qSpiApi;
+    using qSpiAlgoCmds = qSpiApi.Algo_Commands;
     using wof = AlgoFoundation.ErrorCodes;
     using System;
 

@@ -3,6 +3,7 @@ using DataIO.Logger;
 using DataIO.Viper.DriverInterface.Driver;
 using ViperExceptions;
 using qSpiApi;
+using qSpiAlgoCmds = qSpiApi.Algo_Commands;
 using wof = AlgoFoundation.ErrorCodes;
 
 namespace QSPI.StdOperations

@@ -53,6 +53,26 @@ namespace qSpiApi
         /// <summary>
         /// Clock speed at 50MHz
         /// </summary>
-        Mhz50 = 9
+        Mhz50 = 9,
+
+        /// <summary>
+        /// Clock speed at 12.5MHz: the driver's main array clock, the FPGA's 12MHz setting
+        /// </summary>
+        ClockSpeed12_50MHz = Mhz12,
+
+        /// <summary>
+        /// Clock speed at 800KHz: the driver's initialization clock, the FPGA's 1MHz setting
+        /// </summary>
+        ClockFreq_800_KHZ = Mhz1,
+
+        /// <summary>
+        /// Clock speed at 1MHz, as the register operations name it
+        /// </summary>
+        freq1MHz = Mhz1,
+
+        /// <summary>
+        /// Clock speed at 65MHz: the FPGA's fastest setting, 50MHz
+        /// </summary>
+        ClockFreq_65_MHz = Mhz50
     }
 }

@@ -13,6 +13,11 @@ namespace qSpiApi
         /// <summary>
         /// Dual Data Rate Mode (DDR) - Two bits on rising and two bits on falling.
         /// </summary>
-        Ddr = 1
+        Ddr = 1,
+
+        /// <summary>
+        /// Standard SPI mode, as the driver names Single Data Rate Mode
+        /// </summary>
+        StandardSPI = Sdr
     }
 }

@@ -18,6 +18,16 @@ namespace qSpiApi
         /// <summary>
         /// Response Command error
         /// </summary>
-        CmdError = 0x2
+        CmdError = 0x2,
+
+        /// <summary>
+        /// Response OK without data
+        /// </summary>
+        RESPONSE_STATUS_OK_NO_DATA,
+
+        /// <summary>
+        /// Response failed
+        /// </summary>
+        Fail
     }
 }

@@ -24,6 +24,21 @@ namespace qSpiApi
         /// <summary>
         /// "Response 2"
         /// </summary>
-        Response2
+        Response2,
+
+        /// <summary>
+        /// SPI data response that ends with an error status
+        /// </summary>
+        RESPONSE_SPI_DATA_TERMINATE_WITH_ERROR,
+
+        /// <summary>
+        /// Response that reports a size error
+        /// </summary>
+        RESPONSE_SIZE_ERROR,
+
+        /// <summary>
+        /// Status response printed by the caller
+        /// </summary>
+        PrintStatus
     }
 }

@@ -206,6 +206,11 @@ namespace qSpiApi
         /// 1.65V
         /// </summary>
         V165 = 165,
+
+        /// <summary>
+        /// 3.3V, as the driver names it
+        /// </summary>
+        Volt3_3 = V33,
         #endregion
     }
 
