@@ -145,6 +145,11 @@ namespace  QSPI.StdOperations
                     if( (_configRegDat.PostPrgConfiguratonData[0] & _configRegDat.ConfigDataMask[0]) != (resp.ResponseData[0] & _configRegDat.ConfigDataMask[0]) ) err = true;
                     _configRegDat.DutConfigData[0] = resp.ResponseData[0];  // Save the Configuration Data found
                 }
+                else
+                {
+                    _configRegDat.DutConfigData[0] = 0xFF;  // flag the failed read (ie resp.Status == Fail)
+                    err = true;
+                }
             }
             else
             {
@@ -172,6 +177,11 @@ namespace  QSPI.StdOperations
                     if ((_configRegDat.PostPrgConfiguratonData[1] & _configRegDat.ConfigDataMask[1]) != (resp.ResponseData[0] & _configRegDat.ConfigDataMask[1])) err = true;
                     _configRegDat.DutConfigData[1] = resp.ResponseData[0];  // Save the Configuration Data found
                 }
+                else
+                {
+                    _configRegDat.DutConfigData[1] = 0xFF;  // flag the failed read (ie resp.Status == Fail)
+                    err = true;
+                }
             }
             else
             {
@@ -198,6 +208,11 @@ namespace  QSPI.StdOperations
                 {
                     if ((_configRegDat.PostPrgConfiguratonData[2] & _configRegDat.ConfigDataMask[2]) != (resp.ResponseData[0] & _configRegDat.ConfigDataMask[2])) err = true;
                     _configRegDat.DutConfigData[2] = resp.ResponseData[0];  // Save the Status Register-2 data found
+                }
+                else
+                {
+                    _configRegDat.DutConfigData[2] = 0xFF;  // flag the failed read (ie resp.Status == Fail)
+                    err = true;
                 }
             }
             else

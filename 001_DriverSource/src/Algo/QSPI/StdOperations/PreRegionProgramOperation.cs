@@ -141,6 +141,11 @@ namespace  QSPI.StdOperations
                     if ((_configRegDat.PrePrgConfiguratonData[0] & _configRegDat.ConfigDataMask[0]) != (resp.ResponseData[0] & _configRegDat.ConfigDataMask[0])) err = true;
                     _configRegDat.DutConfigData[0] = resp.ResponseData[0];  // Save the Configuration Data found
                 }
+                else
+                {
+                    _configRegDat.DutConfigData[0] = 0xFF;  // flag the failed read (ie resp.Status == Fail)
+                    err = true;
+                }
             }
             else
             {
@@ -168,6 +173,11 @@ namespace  QSPI.StdOperations
                     if ((_configRegDat.PrePrgConfiguratonData[1] & _configRegDat.ConfigDataMask[1]) != (resp.ResponseData[0] & _configRegDat.ConfigDataMask[1])) err = true;
                     _configRegDat.DutConfigData[1] = resp.ResponseData[0];  // Save the Configuration Data found
                 }
+                else
+                {
+                    _configRegDat.DutConfigData[1] = 0xFF;  // flag the failed read (ie resp.Status == Fail)
+                    err = true;
+                }
             }
             else
             {
@@ -193,6 +203,11 @@ namespace  QSPI.StdOperations
                 {
                     if ((_configRegDat.PrePrgConfiguratonData[2] & _configRegDat.ConfigDataMask[2]) != (resp.ResponseData[0] & _configRegDat.ConfigDataMask[2])) err = true;
                     _configRegDat.DutConfigData[2] = resp.ResponseData[0];  // Save the Configuration Data found
+                }
+                else
+                {
+                    _configRegDat.DutConfigData[2] = 0xFF;  // flag the failed read (ie resp.Status == Fail)
+                    err = true;
                 }
             }
             else
