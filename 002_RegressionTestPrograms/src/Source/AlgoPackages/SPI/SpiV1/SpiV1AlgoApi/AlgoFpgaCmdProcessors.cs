@@ -254,7 +254,7 @@ namespace qSpiApi
 
                 case "rd4ByteAddr":
                     setupSpiSmRegistersForApplyingOneCmdSeq(command, onePageOp);
-                    applyReset();
+                    readDeviceRegister(command.instruction);
                     initializeSmInterface();
                     break;
 
