@@ -1,10 +1,15 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using AlgoFoundation;
 using DataIO.Viper.DriverInterface.Driver;
 using DataIO.Viper.Fpga;
+using QSPI;
+using QSPI.StdOperations;
 using QspiHost;
+using qSpiApi;
+using ViperExceptions;
 using ViperStubs;
 using Xunit;
 
@@ -14,7 +19,7 @@ using Xunit;
 namespace QspiDriver.Tests
 {
     /// <summary>
-    /// The driver's jobs, run by the example's host sequence on the simulated DUT.
+    /// The driver's jobs, run by the example's host sequence on the simulated DUT, and the FPGA API steps they rest on.
     /// </summary>
     public class JobTests
     {
@@ -126,6 +131,69 @@ namespace QspiDriver.Tests
 
             Assert.Equal(ErrorCodes.DeviceNotSet, result.Code);
             Assert.Equal("DUT 1:  Status Register Data Expected: 0x00; Read from device: 0x0C;", result.Message);
+        }
+
+        /// <summary>
+        /// The FPGA API on the DUT, but for one register read that answers with a Fail status.
+        /// </summary>
+        public class FailedRegisterRead : DispatchProxy
+        {
+            public ISpiApi Api { get; set; }
+
+            public string FailedCommand { get; set; }
+
+            public int ReadsBefore { get; set; }
+
+            protected override object Invoke(MethodInfo method, object[] args)
+            {
+                object result = method.Invoke(Api, args);
+                if (result is apiResponseDetails response && ((SQspiCommandParameters)args[0]).algoOpCommand == FailedCommand && ReadsBefore-- == 0)
+                {
+                    response.Status = spiApiResponseStatus.Fail;
+                }
+
+                return result;
+            }
+        }
+
+        [Theory]
+        [InlineData(false, "rdStatusReg1", 1, "DUT 1: Expected: 0x0C; Read from device: 0xFF;")]
+        [InlineData(false, "rdConfigReg1", 0, "DUT 1: Expected: 0x02; Read from device: 0xFF;")]
+        [InlineData(true, "rdStatusReg1", 0, "DUT 1 - Expected: 0x0C; Read from device: 0xFF;")]
+        public void AFailedRegisterReadFailsTheRegisterVerify(bool postRegion, string failedCommand, int readsBefore, string message)
+        {
+            var api = DispatchProxy.Create<ISpiApi, FailedRegisterRead>();
+            var failure = (FailedRegisterRead)api;
+            failure.Api = new AlgoFpgaApi(_dut, Interposer, _dut, _dut);
+            failure.FailedCommand = failedCommand;
+            failure.ReadsBefore = readsBefore;
+            var settings = new stdSpiAlgorithmSettings { DutId = 1, IsProgramOperationEnabled = true, MainArrayProcessingCompleted = true, WriteRegisterTimeoutMs = 10 };
+            var registers = new ConfigurationDataArray();
+            registers.Init();
+            registers.ConfigDataMask = new byte[] { 0x1C, 0x02, 0x00 };
+            registers.PrePrgConfiguratonData = registers.PostPrgConfiguratonData = new byte[] { 0x0C, 0x02, 0x00 };
+            if (postRegion)
+            {
+                registers.DutConfigData = new byte[] { 0x0C, 0x02, 0x00 };
+                _dut.StatusRegister1 = 0x0C;
+                _dut.ConfigurationRegister1 = 0x02;
+            }
+
+            IRun operation = postRegion ? new PostRegionProgVerifyOperation(api, settings, registers) : new PreRegionProgramOperation(api, settings, registers);
+            var exception = Assert.Throws<ViperException>(() => operation.Run());
+
+            Assert.Equal(ErrorCodes.ProgramVerifyError, exception.Code);
+            Assert.Equal(message, exception.Message.Trim());
+        }
+
+        [Fact]
+        public void TheFourByteAddressCommandSendsItsOwnInstructionNotAReset()
+        {
+            var api = new AlgoFpgaApi(_dut, Interposer, _dut, _dut);
+
+            api.SendCommand(Algo_Commands.rd4ByteAddr, 0, spiApiResponseType.RESPONSE_SIZE_ERROR);
+
+            Assert.Equal(0x13u, _dut.GetRegister(0).Read());
         }
 
         [Fact]
