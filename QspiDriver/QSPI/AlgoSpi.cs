@@ -42,10 +42,10 @@ namespace QSPI
 
         private long _pageSize = 256;
         private long _mainArrayCapacity = (2 * 16 * 1024 * 1024);
-        private long _calulatedNumMainArrayPages = 131072; //128k pages
+        private long _calculatedNumMainArrayPages = 131072; //128k pages
         private long _otpPageSize = 32; //This is the page size that IS returned in the reads for OTP data
         private long _otpArrayCapacity = 1024; //We are reporting 1K.. But there are only 32 pages of 32bytes each - which is actually only 1K, with 66 bytes of OTP Array override
-        private long _calulatedNumOtpArrayPages = 32; //this is the 32 pages.. the other one is the array capacity
+        private long _calculatedNumOtpArrayPages = 32; //this is the 32 pages.. the other one is the array capacity
         private ClockFrequency _clockSpeed = ClockFrequency.ClockSpeed12_50MHz;
         private int _dataWidth = 4;
         private DataXferMode _dataMode = DataXferMode.StandardSPI;
@@ -234,7 +234,7 @@ namespace QSPI
                 ErrorOutOnEID_MisCompare = ErrorOutOnEID_MisCompare,
                 NumMainArrayPages = NumMainArrayPages,
                 MainArrayProcessingCompleted = false,
-                QaudModeOperationsEnabled =  false,
+                QuadModeOperationsEnabled =  false,
                 IsFailed_CheckWorkAroundFlag = false
             };
             Logger.Info(" qSpiAlgo.Init() - IsProgramOperationEnabled: {0}", IsProgramOperationEnabled);
@@ -283,14 +283,14 @@ namespace QSPI
                 return true;                
             }
 
-            var x = 0;
+            var rangeIndex = 0;
 
             //sets the byte to the performed operations: program = 1, Verify = 2, Read = 4.
-            var localArray = new byte[MemoryRanges.Count + 1];
+            var rangeOperationFlags = new byte[MemoryRanges.Count + 1];
 
             for (int i = 0; i < MemoryRanges.Count; i++)
             {
-                localArray[i] = 0; //init the array to 0;
+                rangeOperationFlags[i] = 0; //init the array to 0;
             }
 
             Logger.Info(" qSpiAlgo.Validate() - Number of MemoryRanges: {0}",MemoryRanges.Count);
@@ -303,15 +303,15 @@ namespace QSPI
                 {
                     //Options ::: { PROGRAM = 0; READ = 1; VERIFY = 2 };
                     if (operationIndex == 0)
-                        localArray[x] = (byte)(localArray[x] | 0x1);
+                        rangeOperationFlags[rangeIndex] = (byte)(rangeOperationFlags[rangeIndex] | 0x1);
                     if (operationIndex == 2)
-                        localArray[x] = (byte)(localArray[x] | 0x2);
+                        rangeOperationFlags[rangeIndex] = (byte)(rangeOperationFlags[rangeIndex] | 0x2);
                     if (operationIndex == 1)
-                        localArray[x] = (byte)(localArray[x] | 0x4);
+                        rangeOperationFlags[rangeIndex] = (byte)(rangeOperationFlags[rangeIndex] | 0x4);
                 };
                 //Log for textual representation of process setting.
                 var displayedTxt = "";
-                switch (localArray[x]) 
+                switch (rangeOperationFlags[rangeIndex]) 
                 {
                         case 1:
                             displayedTxt = "Program Only Operation - Error in Operation Settings";
@@ -335,10 +335,10 @@ namespace QSPI
                             displayedTxt = "Unknown Operation Settings";
                             break;                }
 
-                Logger.Info(" qSpiAlgo.Validate() - Range#{0} Process Setting: {1} ", x, localArray[x]);
-                Logger.Info(" qSpiAlgo.Validate() - Range#{0} Process Setting: {1} ", x, displayedTxt);
+                Logger.Info(" qSpiAlgo.Validate() - Range#{0} Process Setting: {1} ", rangeIndex, rangeOperationFlags[rangeIndex]);
+                Logger.Info(" qSpiAlgo.Validate() - Range#{0} Process Setting: {1} ", rangeIndex, displayedTxt);
 
-                x++;
+                rangeIndex++;
                 Logger.Info(" __ ");
             }
 
@@ -346,7 +346,7 @@ namespace QSPI
             bool memoryRangeProgramEnabled = false;
             for (int i=0; i<MemoryRanges.Count;i++)
             {
-                if ((localArray[i] & 0x1) == 0x1)
+                if ((rangeOperationFlags[i] & 0x1) == 0x1)
                 {
                     memoryRangeProgramEnabled = true;
                     _defaultProgEnabledFlag=true;
@@ -360,7 +360,7 @@ namespace QSPI
                 bool memoryRangeReadEnabled = false;
                 for (int i = 0; i < MemoryRanges.Count; i++)
                 {
-                    if ((localArray[i] & 0x4) == 0x4)
+                    if ((rangeOperationFlags[i] & 0x4) == 0x4)
                         memoryRangeReadEnabled = true;
                 }
                 if (memoryRangeReadEnabled)
@@ -386,7 +386,7 @@ namespace QSPI
             {
                 for (int i = 0; i < MemoryRanges.Count; i++)
                 {
-                    if ((localArray[i] & 0x2) != 0x2)
+                    if ((rangeOperationFlags[i] & 0x2) != 0x2)
                     {
                         errors.Add(new DriverValidationError(106, "Verify Operation is Required to be Enabled for Programming Operations"));
                         HasError = true;
@@ -536,7 +536,7 @@ namespace QSPI
         [Configurable(ConfigurationAccess.Hidden)]
         public long NumMainArrayPages
         {
-            get { return (_calulatedNumMainArrayPages != 0) ? _calulatedNumMainArrayPages : _pageSize; }
+            get { return (_calculatedNumMainArrayPages != 0) ? _calculatedNumMainArrayPages : _pageSize; }
             set { _tempValue = value; }
         }
 
@@ -565,8 +565,8 @@ namespace QSPI
         [Configurable(ConfigurationAccess.Hidden)]
         public long NumOtpArrayPages
         {
-            get { return (_calulatedNumOtpArrayPages != 0) ? _calulatedNumOtpArrayPages : _otpPageSize; }
-            set { _calulatedNumOtpArrayPages = value; }
+            get { return (_calculatedNumOtpArrayPages != 0) ? _calculatedNumOtpArrayPages : _otpPageSize; }
+            set { _calculatedNumOtpArrayPages = value; }
         }
 
         [Configurable(ConfigurationAccess.Hidden)]

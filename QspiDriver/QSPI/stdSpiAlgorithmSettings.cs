@@ -25,7 +25,7 @@ namespace QSPI
         public bool ErrorOutOnEID_MisCompare { get; set; }
         public long NumMainArrayPages { get; set; }
         public bool MainArrayProcessingCompleted { get; set; }
-        public bool QaudModeOperationsEnabled { get; set; }
+        public bool QuadModeOperationsEnabled { get; set; }
         public bool IsFailed_CheckWorkAroundFlag { get; set; }
     }
 }

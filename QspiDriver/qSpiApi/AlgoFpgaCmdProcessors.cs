@@ -46,7 +46,7 @@ namespace qSpiApi
         private int _threadSleepcnt;
         private uint commandArgument;
 
-        private const int _smClockLlatencyBits = 8;
+        private const int _smClockLatencyBits = 8;
         private const int _smVerifyResetBit = 7;
         private const int _smVerifyEnableBit = 6;
         private const int _smTransactionTypeCtrlBits = 4;
@@ -78,7 +78,7 @@ namespace qSpiApi
         private const uint servicesNotInErrBusyState = 0;
 
         private const uint noServicesErrors = 0;
-        private const uint verifyErrrorFlag = 0x80000000;
+        private const uint verifyErrorFlag = 0x80000000;
         private const uint checkForServicesErrors = 0x18;
         private const uint spiCoreIsBusy = 0x4;
         private const uint spiCoreBusyStatusBits = 0x7;
@@ -375,7 +375,7 @@ namespace qSpiApi
 
             apiResponseData.ResponseValue = _verifyStatusReg.Read();
 
-            if (((apiResponseData.ResponseValue & verifyErrrorFlag) == verifyErrrorFlag)                     // Verify Error flag
+            if (((apiResponseData.ResponseValue & verifyErrorFlag) == verifyErrorFlag)                     // Verify Error flag
                 || ((apiResponseData.ResponseValue & checkForServicesErrors) != noServicesErrors))           // Check for (1s) Read, Write or Verify errors
             {
                 apiResponseData.Fail = true;
@@ -415,7 +415,7 @@ namespace qSpiApi
                 else Thread.Sleep(pollingDelay);
             } while (!apiResponseData.Fail);
 
-            if (apiResponseData.Fail && ((apiResponseData.ResponseValue & verifyErrrorFlag) == verifyErrrorFlag)
+            if (apiResponseData.Fail && ((apiResponseData.ResponseValue & verifyErrorFlag) == verifyErrorFlag)
                )
             {
                 long eccMismatchAddr = _verify_address.Read() * 4u;
@@ -659,7 +659,7 @@ namespace qSpiApi
 
         public void ResetCommandInterface()
         {
-            ClockFrequency savedClockSppedSetting = ClockSpeed; // because it may be set to 0 in the processing
+            ClockFrequency savedClockSpeedSetting = ClockSpeed; // because it may be set to 0 in the processing
 
             _control_reg.Write(0x00000000);
             Thread.Sleep(_threadSleepcnt);
@@ -669,7 +669,7 @@ namespace qSpiApi
             _control_reg.Write(BitReset);        // no bits are set.. reset de-asserted
             Thread.Sleep(_threadSleepcnt);
 
-            ClockSpeed = savedClockSppedSetting;
+            ClockSpeed = savedClockSpeedSetting;
             Thread.Sleep(_threadSleepcnt);
             initializeSmInterface();
         }
@@ -758,7 +758,7 @@ namespace qSpiApi
                 ctrlLatency = 1;
             else
                 ctrlLatency = 0;
-            _control_reg.WriteBitMask(ctrlLatency, _smClockLlatencyBits, _BitCntOfTwo);
+            _control_reg.WriteBitMask(ctrlLatency, _smClockLatencyBits, _BitCntOfTwo);
             Thread.Sleep(_threadSleepcnt);
         }
 

@@ -102,9 +102,9 @@ namespace QSPI.ConfigurationOperations
         {
             #region Check for Program & Verify Operations with QUAD Enabled
             if (QuadModeOpsEnabledForProgVrfyOps && _parms.IsProgramOperationEnabled)
-                _parms.QaudModeOperationsEnabled = true;
+                _parms.QuadModeOperationsEnabled = true;
 
-            if (_parms.QaudModeOperationsEnabled)
+            if (_parms.QuadModeOperationsEnabled)
                 Console.WriteLine("  DUT " + _parms.DutId + ": QUAD Mode " +
                     (_parms.IsProgramOperationEnabled ? "Program / " : " " ) +
                     "Verify Operations Enabled!");

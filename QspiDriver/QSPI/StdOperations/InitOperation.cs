@@ -6,7 +6,7 @@ namespace QSPI.StdOperations
     using qSpiAlgoCmds = qSpiApi.Algo_Commands;
     using System;
     using System.Linq;
-    using wof = AlgoFoundation.ErrorCodes;
+    using AlgoFoundation;
     using ViperExceptions;
 
     [Serializable]
@@ -50,7 +50,7 @@ namespace QSPI.StdOperations
         {
             bool err = false;
             _parms.MainArrayProcessingCompleted = false;
-            _parms.QaudModeOperationsEnabled = false;
+            _parms.QuadModeOperationsEnabled = false;
             _parms.IsFailed_CheckWorkAroundFlag = false;
 
             _api.ClockSpeed = ClockFrequency.ClockFreq_800_KHZ;
@@ -69,7 +69,7 @@ namespace QSPI.StdOperations
             }
             if(err && _parms.ErrorOutOnEID_MisCompare)
             {
-                throw new ViperException(wof.TypeNotSupported, " DUT " + _parms.DutId + ": " + _err);
+                throw new ViperException(ErrorCodes.TypeNotSupported, " DUT " + _parms.DutId + ": " + _err);
             }
         }
 
@@ -81,8 +81,8 @@ namespace QSPI.StdOperations
 
             byte[] expectedChipId = { _parms.ChipId[0], _parms.ChipId[1], _parms.ChipId[2], _parms.ChipId[3] };
 
-            byte[] fooBytes = { 0, 0, 0, 0 };
-            if (Enumerable.SequenceEqual(expectedChipId, fooBytes))
+            byte[] zeroChipId = { 0, 0, 0, 0 };
+            if (Enumerable.SequenceEqual(expectedChipId, zeroChipId))
             {
                 return false;
             }
@@ -98,7 +98,7 @@ namespace QSPI.StdOperations
                 }
                 else
                 {
-                    Array.Copy(fooBytes, actualChipId, 4);
+                    Array.Copy(zeroChipId, actualChipId, 4);
                     Console.WriteLine("ALG: Error in Silicon Signature read from device");
                     ret = true;
                 }
@@ -106,7 +106,7 @@ namespace QSPI.StdOperations
             }
             else
             {
-                Array.Copy(fooBytes, actualChipId, 4);
+                Array.Copy(zeroChipId, actualChipId, 4);
                 Console.WriteLine("  InitOperation.verifyChipId() - Error in API response details when attempting to read Silicon Signature");
                 ret = true;
             }

@@ -2,7 +2,7 @@ namespace QSPI.StdOperations
 {
     using DataIO.Logger;
     using DataIO.Viper.DriverInterface.Driver;
-    using wof = AlgoFoundation.ErrorCodes;
+    using AlgoFoundation;
     using qSpiApi;
     using qSpiAlgoCmds = qSpiApi.Algo_Commands;
     using System;
@@ -53,13 +53,13 @@ namespace QSPI.StdOperations
         public void BeginRange(IMemoryRegion region, long startSliceIndex)
         {
             _currentRegion = region;
-            UInt32 _memOffset = (UInt32)(startSliceIndex * region.SliceSizeBytes);
+            UInt32 memOffset = (UInt32)(startSliceIndex * region.SliceSizeBytes);
             Console.WriteLine("    ReadOperation.BeginRange() - region.SliceSizeBytes: 0x{0}  startSliceIndex: 0x{1}  ", region.SliceSizeBytes.ToString("X8"), startSliceIndex.ToString("X8"));
             _api.ResetCommandInterface();
 
             System.Threading.Thread.Sleep(10);
             _api.ClockSpeed = _parms.ClockSpeed;
-            apiResponseDetails Request = _api.SendCommand(qSpiAlgoCmds.rd4ByteAddr, _memOffset, spiApiResponseType.RESPONSE_SIZE_ERROR, false);
+            apiResponseDetails Request = _api.SendCommand(qSpiAlgoCmds.rd4ByteAddr, memOffset, spiApiResponseType.RESPONSE_SIZE_ERROR, false);
         }
 
         public void Read(IMultiSlice dataSlice)
@@ -72,15 +72,15 @@ namespace QSPI.StdOperations
             long offsetStart = dataSlice.SliceOffset;
             if (SliceSize != _currentRegion.SliceSizeBytes)
             {
-                throw new ViperException(wof.ReadDataInvalid, $" DUT {_parms.DutId}: Page Size not Byte count of individual data packets");
+                throw new ViperException(ErrorCodes.ReadDataInvalid, $" DUT {_parms.DutId}: Page Size not Byte count of individual data packets");
             }
 
-            UInt32 pageNum = (UInt32)(offsetStart * _currentRegion.SliceSizeBytes);
-            UInt32 dataBuffLen = (UInt32)(dataSlice.NumberOfSlices);
+            UInt32 memOffset = (UInt32)(offsetStart * _currentRegion.SliceSizeBytes);
+            UInt32 numberOfSlices = (UInt32)(dataSlice.NumberOfSlices);
             UInt32 pageSize = (UInt32)_currentRegion.SliceSizeBytes;
             UInt32 busy_timeout = (UInt32)_parms.BusyTimeoutMs;
-            Console.WriteLine("    ReadOperation.Read() - _memOffset: 0x{0} ", pageNum.ToString("X8"));
-            _api.ReadData(qSpiAlgoCmds.rd4ByteAddr, pageNum, dataBuffLen, pageSize, dataSlice.Data, busy_timeout);
+            Console.WriteLine("    ReadOperation.Read() - _memOffset: 0x{0} ", memOffset.ToString("X8"));
+            _api.ReadData(qSpiAlgoCmds.rd4ByteAddr, memOffset, numberOfSlices, pageSize, dataSlice.Data, busy_timeout);
         }
 
         public void EndRange()

@@ -5,7 +5,7 @@ namespace QSPI.StdOperations
     using DataIO.Viper.DriverInterface.Driver;
     using qSpiApi;
     using qSpiAlgoCmds = qSpiApi.Algo_Commands;
-    using wof = AlgoFoundation.ErrorCodes;
+    using AlgoFoundation;
     using System;
 
     [Serializable]
@@ -73,18 +73,18 @@ namespace QSPI.StdOperations
                 Console.WriteLine("    VerifyOperation.BeginRange() - startSliceIndex: 0x{0}; RegionMemoryMapOffset: 0x{1}; region.SliceSizeBytes: 0x{2}; Previous Region MemoryMapOffset: 0x{3} ", startSliceIndex.ToString("X8"), RegionMemoryMapOffset.ToString("X8"), region.SliceSizeBytes.ToString("X8"), MaxPreviousMemoryMapOffset.ToString("X8"));
 
             if (MaxPreviousMemoryMapOffset > RegionMemoryMapOffset)
-                throw new ViperException(wof.DeviceNotSet, $" DUT {_parms.DutId}: Page: {startSliceIndex.ToString("X8")} - ADDRESS_OUT_OF_RANGE");
+                throw new ViperException(ErrorCodes.DeviceNotSet, $" DUT {_parms.DutId}: Page: {startSliceIndex.ToString("X8")} - ADDRESS_OUT_OF_RANGE");
         }
 
         public void BeginWrite(IMultiSlice slice)
         {
             MaxPreviousMemoryMapOffset = (slice.SliceOffset * (long)_parms.PageSize) + ((long)(slice.NumberOfSlices) * (long)_parms.PageSize);
             long offsetStart = slice.SliceOffset;
-            spiApiResponse retVal = _api.BeginVerifyData(_parms.QaudModeOperationsEnabled ? qSpiAlgoCmds.rdQuad4ByteAddr : qSpiAlgoCmds.rd4ByteAddr, slice.NumberOfSlices, _parms.PageSize, SliceSize, slice.SliceOffset);
+            spiApiResponse retVal = _api.BeginVerifyData(_parms.QuadModeOperationsEnabled ? qSpiAlgoCmds.rdQuad4ByteAddr : qSpiAlgoCmds.rd4ByteAddr, slice.NumberOfSlices, _parms.PageSize, SliceSize, slice.SliceOffset);
 
             if (retVal.Fail)
             {
-                throw new ViperException(wof.DeviceNotSet, $" DUT {_parms.DutId}: Page: {offsetStart.ToString("X8")} - {retVal.ResponseString}");
+                throw new ViperException(ErrorCodes.DeviceNotSet, $" DUT {_parms.DutId}: Page: {offsetStart.ToString("X8")} - {retVal.ResponseString}");
             }
         }
 
@@ -95,7 +95,7 @@ namespace QSPI.StdOperations
 
             if (retVal.Fail)
             {
-                throw new ViperException(wof.DeviceNotSet, $" DUT {_parms.DutId}: Page: {offsetStart.ToString("X8")} - {retVal.ResponseString}");
+                throw new ViperException(ErrorCodes.DeviceNotSet, $" DUT {_parms.DutId}: Page: {offsetStart.ToString("X8")} - {retVal.ResponseString}");
             }
         }
 

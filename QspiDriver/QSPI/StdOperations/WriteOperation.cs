@@ -4,7 +4,7 @@ using DataIO.Viper.DriverInterface.Driver;
 using ViperExceptions;
 using qSpiApi;
 using qSpiAlgoCmds = qSpiApi.Algo_Commands;
-using wof = AlgoFoundation.ErrorCodes;
+using AlgoFoundation;
 
 namespace QSPI.StdOperations
 {
@@ -71,18 +71,18 @@ namespace QSPI.StdOperations
                 Console.WriteLine("    WriteOperation.BeginRange() - startSliceIndex: 0x{0}; RegionMemoryMapOffset: 0x{1}; region.SliceSizeBytes: 0x{2}; Previous Region MemoryMapOffset: 0x{3} ", startSliceIndex.ToString("X8"), RegionMemoryMapOffset.ToString("X8"), region.SliceSizeBytes.ToString("X8"), MaxPreviousMemoryMapOffset.ToString("X8"));
 
             if (MaxPreviousMemoryMapOffset > RegionMemoryMapOffset)
-                throw new ViperException(wof.UnknownEra, $" DUT {_parms.DutId}: Page: {startSliceIndex.ToString("X8")} - ADDRESS_OUT_OF_RANGE");
+                throw new ViperException(ErrorCodes.UnknownEra, $" DUT {_parms.DutId}: Page: {startSliceIndex.ToString("X8")} - ADDRESS_OUT_OF_RANGE");
         }
 
         public void BeginWrite(IMultiSlice slice)
         {
             MaxPreviousMemoryMapOffset = (slice.SliceOffset * (long)_parms.PageSize) + ( slice.NumberOfSlices * (long)_parms.PageSize );
             long offsetStart = slice.SliceOffset;
-            spiApiResponse retVal = _api.BeginWriteData(_parms.QaudModeOperationsEnabled ? qSpiAlgoCmds.pagePrgQuad4ByteAddr : qSpiAlgoCmds.pagePrg4ByteAddr, slice.NumberOfSlices, _parms.PageSize, slice.SliceOffset);
+            spiApiResponse retVal = _api.BeginWriteData(_parms.QuadModeOperationsEnabled ? qSpiAlgoCmds.pagePrgQuad4ByteAddr : qSpiAlgoCmds.pagePrg4ByteAddr, slice.NumberOfSlices, _parms.PageSize, slice.SliceOffset);
 
             if (retVal.Fail)
             {
-                throw new ViperException(wof.UnknownEra, $" DUT {_parms.DutId}: Page: {offsetStart.ToString("X8")} - {retVal.ResponseString}");
+                throw new ViperException(ErrorCodes.UnknownEra, $" DUT {_parms.DutId}: Page: {offsetStart.ToString("X8")} - {retVal.ResponseString}");
             }
         }
 
@@ -93,7 +93,7 @@ namespace QSPI.StdOperations
 
             if (retVal.Fail)
             {
-                throw new ViperException(wof.UnknownEra, $" DUT {_parms.DutId}: Page: {offsetStart.ToString("X8")} - {retVal.ResponseString}");
+                throw new ViperException(ErrorCodes.UnknownEra, $" DUT {_parms.DutId}: Page: {offsetStart.ToString("X8")} - {retVal.ResponseString}");
             }
         }
 
