@@ -149,10 +149,10 @@ namespace qSpiApi
             DelayUs(0x2500);
             ChipSelectPin(false, 1);
             DelayUs(0x2500);
-            _control_reg.WriteBitMask(1, _smTransactionTypeCtrlBits, _BitCntOfTwo);
+            _control_reg.WriteBitMask(ManualWrtMode, _smTransactionTypeCtrlBits, _BitCntOfTwo);
             _cmd_reg.Write(instruction);
             DelayUs(0x2500);
-            _control_reg.WriteBitMask(2, _smTransactionTypeCtrlBits, _BitCntOfTwo);
+            _control_reg.WriteBitMask(ManualRdMode, _smTransactionTypeCtrlBits, _BitCntOfTwo);
             _spi_page_size.Write(0x4);
             _cmd_reg.Write(instruction);
             DelayUs(0x4000);
@@ -166,10 +166,10 @@ namespace qSpiApi
             DelayUs(0x2500);
             ChipSelectPin(false, 1);
             DelayUs(0x2500);
-            _control_reg.WriteBitMask(1, _smTransactionTypeCtrlBits, _BitCntOfTwo);
+            _control_reg.WriteBitMask(ManualWrtMode, _smTransactionTypeCtrlBits, _BitCntOfTwo);
             _cmd_reg.Write(0x9F);
             DelayUs(0x2500);
-            _control_reg.WriteBitMask(2, _smTransactionTypeCtrlBits, _BitCntOfTwo);
+            _control_reg.WriteBitMask(ManualRdMode, _smTransactionTypeCtrlBits, _BitCntOfTwo);
             _spi_page_size.Write(0x4);
             _cmd_reg.Write(0x9F);
             DelayUs(0x4000);
@@ -183,7 +183,7 @@ namespace qSpiApi
             DelayUs(0x2500);
             ChipSelectPin(false, 1);
             DelayUs(0x2500);
-            _control_reg.WriteBitMask(1, _smTransactionTypeCtrlBits, _BitCntOfTwo);
+            _control_reg.WriteBitMask(ManualWrtMode, _smTransactionTypeCtrlBits, _BitCntOfTwo);
             _cmd_reg.Write(0xF0);
             DelayUs(0x2500);
 
@@ -203,11 +203,10 @@ namespace qSpiApi
         // -----------------------------------------------------------------------------------------------------
         public apiResponseDetails SendCommand(SQspiCommandParameters command, uint argument, spiApiResponseType expectedResponse, bool allowTimeout = false)
         {
-            byte[] d = { 0x01, 0x02, 0x03, 0x04 };
             apiResponseDetails apiResponse = new apiResponseDetails
             {
                 Status = spiApiResponseStatus.Success,
-                ResponseData = d,
+                ResponseData = new byte[] { 0x01, 0x02, 0x03, 0x04 },
                 ResponseType = spiApiResponseType.Response1,
                 ResponseTimeMs = 1
             };
@@ -316,8 +315,8 @@ namespace qSpiApi
 
             _spi_read_bytes.Write(numBytesXfer);
             _control_reg.WriteBitMask(BitReset, _smVerifyEnableBit, _BitCntOfOne);
-            _control_reg.WriteBitMask(1, _smRdWrtBit, _BitCntOfOne);           // 1 = write  0 = read
-            _control_reg.WriteBitMask(1, _smWrtEnableCmdBit, _BitCntOfOne);    // 1 = send WREN
+            _control_reg.WriteBitMask(BitSet, _smRdWrtBit, _BitCntOfOne);           // 1 = write  0 = read
+            _control_reg.WriteBitMask(BitSet, _smWrtEnableCmdBit, _BitCntOfOne);    // 1 = send WREN
             _control_reg.WriteBitMask(BitReset, _smTransactionTypeCtrlBits, _BitCntOfTwo);
             _cmd_reg.Write(command.instruction);
             Thread.Sleep(2);
@@ -355,7 +354,7 @@ namespace qSpiApi
 
             _spi_read_bytes.Write(numBytesXfer);
             _control_reg.WriteBitMask(BitReset, _smRdWrtBit, _BitCntOfOne);
-            _control_reg.WriteBitMask(1, _smVerifyEnableBit, _BitCntOfOne);
+            _control_reg.WriteBitMask(BitSet, _smVerifyEnableBit, _BitCntOfOne);
             _control_reg.WriteBitMask(BitReset, _smTransactionTypeCtrlBits, _BitCntOfTwo);
             _cmd_reg.Write(command.instruction);
 
@@ -371,7 +370,7 @@ namespace qSpiApi
 
         public spiApiResponse CheckSmForSuccessfulCompletionOfOperation()
         {
-            spiApiResponse apiResponseData = new spiApiResponse { Fail = false }; ;
+            spiApiResponse apiResponseData = new spiApiResponse { Fail = false };
 
             apiResponseData.ResponseValue = _verifyStatusReg.Read();
 
@@ -451,7 +450,7 @@ namespace qSpiApi
             _timeout.Write(2600000);
             _address_in_reg.Write(memoryOffSet);
             _spi_page_size.Write(pageSize);
-            _spi_read_bytes.Write((uint)(numBytesXfer));
+            _spi_read_bytes.Write(numBytesXfer);
 
             uint dummy_count = (0x0f0000) & (command.dummy << 16);
             dummy_count |= (0xf) & (command.bus_Width);
@@ -490,7 +489,7 @@ namespace qSpiApi
 
             _addrAndMode_WidthAndCntReg.Write(0x1010104);
             _control_reg.WriteBitMask(BitReset, _smRdWrtBit, _BitCntOfOne);
-            _control_reg.WriteBitMask(1, _smVerifyEnableBit, _BitCntOfOne);    // spi_vde_5  hold sm busy bit in busy until read is complete
+            _control_reg.WriteBitMask(BitSet, _smVerifyEnableBit, _BitCntOfOne);    // spi_vde_5  hold sm busy bit in busy until read is complete
             _control_reg.WriteBitMask(BitReset, _smTransactionTypeCtrlBits, _BitCntOfTwo);
             return modErr;
         }
@@ -518,11 +517,11 @@ namespace qSpiApi
             ChipSelectPin(false, 1);
             Thread.Sleep(1);                                        // API_CSN_low
 
-            _control_reg.WriteBitMask(1, _smTransactionTypeCtrlBits, _BitCntOfTwo);
+            _control_reg.WriteBitMask(ManualWrtMode, _smTransactionTypeCtrlBits, _BitCntOfTwo);
             _cmd_reg.Write(0x9F);
             Thread.Sleep(1);                                      // API_PRE_DUMMY
 
-            _control_reg.WriteBitMask(2, _smTransactionTypeCtrlBits, _BitCntOfTwo);
+            _control_reg.WriteBitMask(ManualRdMode, _smTransactionTypeCtrlBits, _BitCntOfTwo);
             _spi_page_size.Write(0x4);    //Only using 4 Bytes -- Only need 1 Byte for SiliconSignature
 
             _cmd_reg.Write(0x9F);
@@ -559,15 +558,15 @@ namespace qSpiApi
             ResetCommandInterface();
 
             _address_in_reg.Write(0x00000000);
-            _spi_page_count.Write(0x00000001);
+            _spi_page_count.Write(onePageOp);
             _spi_page_size.Write(0x00000000);
             _spi_read_bytes.Write(0x00000000);
 
             _addrAndMode_WidthAndCntReg.Write(0x1010100); // No address
             _timeout.Write(460000000);
 
-            _control_reg.WriteBitMask(1, _smRdWrtBit, _BitCntOfOne);                        // '1' is write; '0' is read
-            _control_reg.WriteBitMask(1, _smWrtEnableCmdBit, _BitCntOfOne);
+            _control_reg.WriteBitMask(BitSet, _smRdWrtBit, _BitCntOfOne);                        // '1' is write; '0' is read
+            _control_reg.WriteBitMask(BitSet, _smWrtEnableCmdBit, _BitCntOfOne);
             _control_reg.WriteBitMask(BitReset, _smTransactionTypeCtrlBits, _BitCntOfTwo);
             _cmd_reg.Write(command.instruction); // ChipErase OpCode value
 
@@ -598,10 +597,10 @@ namespace qSpiApi
             uint xferdataLower = data[1];
 
             _address_in_reg.Write(0x00000000);
-            _spi_page_count.Write(0x00000001);
+            _spi_page_count.Write(onePageOp);
             _spi_page_size.Write(0x00000000);
             _spi_read_bytes.Write(0x00000000);
-            _control_reg.WriteBitMask(1, _smRdWrtBit, _BitCntOfOne);                        // '1' is write; '0' is read
+            _control_reg.WriteBitMask(BitSet, _smRdWrtBit, _BitCntOfOne);                        // '1' is write; '0' is read
             _control_reg.WriteBitMask(BitReset, _smWrtEnableCmdBit, _BitCntOfOne);
             _control_reg.WriteBitMask(BitReset, _smTransactionTypeCtrlBits, _BitCntOfTwo);   // "00" for standard write page
             _cmd_reg.Write(0x06);                              // Write Enable command
@@ -610,8 +609,8 @@ namespace qSpiApi
             // Hook for DPS Scope
             applyScopeSignal(1);
 
-            _control_reg.WriteBitMask(1, _smTransactionTypeCtrlBits, _BitCntOfTwo);
-            _spi_page_count.Write(0x00000001);
+            _control_reg.WriteBitMask(ManualWrtMode, _smTransactionTypeCtrlBits, _BitCntOfTwo);
+            _spi_page_count.Write(onePageOp);
             _spi_page_size.Write(0x00000003);
 
             ChipSelectPin(false, 1);

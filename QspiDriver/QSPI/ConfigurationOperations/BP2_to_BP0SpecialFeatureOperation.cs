@@ -5,7 +5,6 @@ using AlgoFoundation;
 using DataIO.Logger;
 using DataIO.Viper.DriverInterface.Driver;
 using QSPI.ConfigurationOperations;
-using QuadModeSpecialFeature = QSPI.ConfigurationOperations.QuadModeSpecialFeatureOperation;
 using qSpiAlgoCmds = qSpiApi.Algo_Commands;
 using ViperExceptions;
 

@@ -21,8 +21,8 @@ namespace QSPI.StdOperations
         {
             _api = api;
             _parms = parameters;
-            VccVoltage = (int)_parms.VccVoltage == 180 ? 1.80f : 3.30f;
-            VioVoltage = (int)_parms.IoVoltage == 180 ? 1.80f : 3.30f;
+            VccVoltage = _parms.VccVoltage == VoltageLevel.V18 ? VoltageLevelf.V1pt80 : VoltageLevelf.V3pt30;
+            VioVoltage = _parms.IoVoltage == VoltageLevel.V18 ? VoltageLevelf.V1pt80 : VoltageLevelf.V3pt30;
         }
 
         #region Viper IOperation methods

@@ -85,7 +85,7 @@ namespace  QSPI.StdOperations
 
                 if (apiResp.Fail)
                 {
-					throw new ViperException(ErrorCodes.ProgramVerifyError, $"DUT: {_parms.DutId} Configuration Byte Programming Error"); ;
+					throw new ViperException(ErrorCodes.ProgramVerifyError, $"DUT: {_parms.DutId} Configuration Byte Programming Error");
                 }
 
                 //Now wait for the programming to complete

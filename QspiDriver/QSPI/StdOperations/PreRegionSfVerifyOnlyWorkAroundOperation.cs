@@ -77,9 +77,7 @@ namespace QSPI.StdOperations
             {
                 if (response.Status != spiApiResponseStatus.RESPONSE_STATUS_OK_NO_DATA)
                 {
-                    int temp = _configRegDat.PostPrgConfiguratonData[0] & _configRegDat.ConfigDataMask[0];
-                    int t2 = response.ResponseData[0] & _configRegDat.ConfigDataMask[0];
-                    if (!(temp == t2))
+                    if (!((_configRegDat.PostPrgConfiguratonData[0] & _configRegDat.ConfigDataMask[0]) == (response.ResponseData[0] & _configRegDat.ConfigDataMask[0])))
                         ret = true;
 
                     _configRegDat.DutConfigData[0] = response.ResponseData[0];

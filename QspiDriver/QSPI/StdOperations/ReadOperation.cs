@@ -30,7 +30,7 @@ namespace QSPI.StdOperations
 
         public string Name => "Read";
         public bool ModifiesDevice => false;
-        public long SliceSize => (long)_parms.PageSize;
+        public long SliceSize => _parms.PageSize;
 
         #endregion
 
@@ -59,7 +59,7 @@ namespace QSPI.StdOperations
 
             System.Threading.Thread.Sleep(10);
             _api.ClockSpeed = _parms.ClockSpeed;
-            apiResponseDetails Request = _api.SendCommand(qSpiAlgoCmds.rd4ByteAddr, memOffset, spiApiResponseType.RESPONSE_SIZE_ERROR, false);
+            _api.SendCommand(qSpiAlgoCmds.rd4ByteAddr, memOffset, spiApiResponseType.RESPONSE_SIZE_ERROR, false);
         }
 
         public void Read(IMultiSlice dataSlice)

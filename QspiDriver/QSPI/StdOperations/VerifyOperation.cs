@@ -32,7 +32,7 @@ namespace QSPI.StdOperations
 
         public bool ModifiesDevice => false;
 
-        public long SliceSize => (long)_parms.PageSize;
+        public long SliceSize => _parms.PageSize;
 
         public long RegionMemoryMapOffset { get; set; }
 
@@ -61,12 +61,11 @@ namespace QSPI.StdOperations
             if (startSliceIndex == 0)
                 MaxPreviousMemoryMapOffset = 0;
 
-            RegionMemoryMapOffset = (long)(startSliceIndex * region.SliceSizeBytes);
-            UInt32 ADDRESS = (UInt32)RegionMemoryMapOffset;
+            RegionMemoryMapOffset = startSliceIndex * region.SliceSizeBytes;
             _api.ClockSpeed = _parms.ClockSpeed;
             _api.ResetCommandInterface();
             System.Threading.Thread.Sleep(10);
-            apiResponseDetails Request = _api.SendCommand(qSpiAlgoCmds.rd4ByteAddr, ADDRESS, spiApiResponseType.RESPONSE_SIZE_ERROR, false);
+            _api.SendCommand(qSpiAlgoCmds.rd4ByteAddr, (UInt32)RegionMemoryMapOffset, spiApiResponseType.RESPONSE_SIZE_ERROR, false);
 
 
             if (MaxPreviousMemoryMapOffset > RegionMemoryMapOffset)
@@ -78,7 +77,7 @@ namespace QSPI.StdOperations
 
         public void BeginWrite(IMultiSlice slice)
         {
-            MaxPreviousMemoryMapOffset = (slice.SliceOffset * (long)_parms.PageSize) + ((long)(slice.NumberOfSlices) * (long)_parms.PageSize);
+            MaxPreviousMemoryMapOffset = (slice.SliceOffset * _parms.PageSize) + (slice.NumberOfSlices * _parms.PageSize);
             long offsetStart = slice.SliceOffset;
             spiApiResponse retVal = _api.BeginVerifyData(_parms.QuadModeOperationsEnabled ? qSpiAlgoCmds.rdQuad4ByteAddr : qSpiAlgoCmds.rd4ByteAddr, slice.NumberOfSlices, _parms.PageSize, SliceSize, slice.SliceOffset);
 

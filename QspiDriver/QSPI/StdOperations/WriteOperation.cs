@@ -31,7 +31,7 @@ namespace QSPI.StdOperations
 
         public bool ModifiesDevice => true;
 
-        public long SliceSize => (long)_parms.PageSize;
+        public long SliceSize => _parms.PageSize;
 
         public long RegionMemoryMapOffset { get; set; }
 
@@ -60,12 +60,11 @@ namespace QSPI.StdOperations
             if (startSliceIndex == 0)
                 MaxPreviousMemoryMapOffset = 0;
 
-            RegionMemoryMapOffset = (long)(startSliceIndex * region.SliceSizeBytes);
-            uint ADDRESS = (uint)RegionMemoryMapOffset;
+            RegionMemoryMapOffset = startSliceIndex * region.SliceSizeBytes;
             _api.ClockSpeed = _parms.ClockSpeed;
             _api.ResetCommandInterface();
             System.Threading.Thread.Sleep(10);
-            apiResponseDetails Request = _api.SendCommand(qSpiAlgoCmds.pagePrg4ByteAddr, ADDRESS, spiApiResponseType.RESPONSE_SIZE_ERROR, false);
+            _api.SendCommand(qSpiAlgoCmds.pagePrg4ByteAddr, (uint)RegionMemoryMapOffset, spiApiResponseType.RESPONSE_SIZE_ERROR, false);
 
             if (MaxPreviousMemoryMapOffset > RegionMemoryMapOffset)
                 Console.WriteLine("    WriteOperation.BeginRange() - startSliceIndex: 0x{0}; RegionMemoryMapOffset: 0x{1}; region.SliceSizeBytes: 0x{2}; Previous Region MemoryMapOffset: 0x{3} ", startSliceIndex.ToString("X8"), RegionMemoryMapOffset.ToString("X8"), region.SliceSizeBytes.ToString("X8"), MaxPreviousMemoryMapOffset.ToString("X8"));
@@ -76,7 +75,7 @@ namespace QSPI.StdOperations
 
         public void BeginWrite(IMultiSlice slice)
         {
-            MaxPreviousMemoryMapOffset = (slice.SliceOffset * (long)_parms.PageSize) + ( slice.NumberOfSlices * (long)_parms.PageSize );
+            MaxPreviousMemoryMapOffset = (slice.SliceOffset * _parms.PageSize) + ( slice.NumberOfSlices * _parms.PageSize );
             long offsetStart = slice.SliceOffset;
             spiApiResponse retVal = _api.BeginWriteData(_parms.QuadModeOperationsEnabled ? qSpiAlgoCmds.pagePrgQuad4ByteAddr : qSpiAlgoCmds.pagePrg4ByteAddr, slice.NumberOfSlices, _parms.PageSize, slice.SliceOffset);
 
