@@ -101,6 +101,11 @@ namespace QspiDriver.Tests
             Assert.True(result.Passed, result.Message);
             Assert.Equal(image, result.Data);
             Assert.Equal(0x13u, _dut.LastReadOpcode);
+
+            _host.Set("PageSize", "6");
+            result = _host.Read(3);
+            Assert.Equal(ErrorCodes.ReadDataInvalid, result.Code);
+            Assert.Equal("DUT 1: Error in expected modulo of page size", result.Message);
         }
 
         [Fact]
@@ -144,12 +149,22 @@ namespace QspiDriver.Tests
 
             public int ReadsBefore { get; set; }
 
+            /// <summary>
+            /// Sets the busy bit in every Status Register 1 read, as a chip that stays busy.
+            /// </summary>
+            public bool StaysBusy { get; set; }
+
             protected override object Invoke(MethodInfo method, object[] args)
             {
                 object result = method.Invoke(Api, args);
                 if (result is apiResponseDetails response && ((SQspiCommandParameters)args[0]).algoOpCommand == FailedCommand && ReadsBefore-- == 0)
                 {
                     response.Status = spiApiResponseStatus.Fail;
+                }
+
+                if (result is apiResponseDetails status && StaysBusy && ((SQspiCommandParameters)args[0]).algoOpCommand == "rdStatusReg1")
+                {
+                    status.ResponseData[0] |= 0x01;
                 }
 
                 return result;
@@ -162,28 +177,51 @@ namespace QspiDriver.Tests
         [InlineData(true, "rdStatusReg1", 0, "DUT 1 - Expected: 0x0C; Read from device: 0xFF;")]
         public void AFailedRegisterReadFailsTheRegisterVerify(bool postRegion, string failedCommand, int readsBefore, string message)
         {
+            IRun operation = RegisterOperation(postRegion, postRegion, failedCommand, readsBefore, false);
+            var exception = Assert.Throws<ViperException>(() => operation.Run());
+
+            Assert.Equal(ErrorCodes.ProgramVerifyError, exception.Code);
+            Assert.Equal(message, exception.Message.Trim());
+        }
+
+        [Theory]
+        [InlineData(false, "DUT: 1 Configuration Byte Programming Error")]
+        [InlineData(true, "DUT 1: Configuration Byte Programming Error")]
+        public void AChipThatStaysBusyFailsTheRegisterWriteWhenItsTimeoutInMillisecondsIsOver(bool postRegion, string message)
+        {
+            IRun operation = RegisterOperation(postRegion, false, null, 0, true);
+            var timer = System.Diagnostics.Stopwatch.StartNew();
+            var exception = Assert.Throws<ViperException>(() => operation.Run());
+
+            Assert.Equal(ErrorCodes.ProgramVerifyError, exception.Code);
+            Assert.Equal(message, exception.Message.Trim());
+            Assert.InRange(timer.ElapsedMilliseconds, 10, 5000);
+        }
+
+        /// <summary>
+        /// The Pre- or PostRegion register operation for Status 0x0C and Configuration 0x02, on the DUT's API as the proxy changes it.
+        /// </summary>
+        private IRun RegisterOperation(bool postRegion, bool chipHoldsTheSettings, string failedCommand, int readsBefore, bool staysBusy)
+        {
             var api = DispatchProxy.Create<ISpiApi, FailedRegisterRead>();
             var failure = (FailedRegisterRead)api;
             failure.Api = new AlgoFpgaApi(_dut, Interposer, _dut, _dut);
             failure.FailedCommand = failedCommand;
             failure.ReadsBefore = readsBefore;
+            failure.StaysBusy = staysBusy;
             var settings = new stdSpiAlgorithmSettings { DutId = 1, IsProgramOperationEnabled = true, MainArrayProcessingCompleted = true, WriteRegisterTimeoutMs = 10 };
             var registers = new ConfigurationDataArray();
             registers.Init();
             registers.ConfigDataMask = new byte[] { 0x1C, 0x02, 0x00 };
             registers.PrePrgConfiguratonData = registers.PostPrgConfiguratonData = new byte[] { 0x0C, 0x02, 0x00 };
-            if (postRegion)
+            if (chipHoldsTheSettings)
             {
                 registers.DutConfigData = new byte[] { 0x0C, 0x02, 0x00 };
                 _dut.StatusRegister1 = 0x0C;
                 _dut.ConfigurationRegister1 = 0x02;
             }
 
-            IRun operation = postRegion ? new PostRegionProgVerifyOperation(api, settings, registers) : new PreRegionProgramOperation(api, settings, registers);
-            var exception = Assert.Throws<ViperException>(() => operation.Run());
-
-            Assert.Equal(ErrorCodes.ProgramVerifyError, exception.Code);
-            Assert.Equal(message, exception.Message.Trim());
+            return postRegion ? new PostRegionProgVerifyOperation(api, settings, registers) : new PreRegionProgramOperation(api, settings, registers);
         }
 
         [Fact]
@@ -194,6 +232,19 @@ namespace QspiDriver.Tests
             api.SendCommand(Algo_Commands.rd4ByteAddr, 0, spiApiResponseType.RESPONSE_SIZE_ERROR);
 
             Assert.Equal(0x13u, _dut.GetRegister(0).Read());
+        }
+
+        [Fact]
+        public void ARegisterReadWaitsItsMicrosecondDelaysBetweenThePinAndRegisterSteps()
+        {
+            var api = new AlgoFpgaApi(_dut, Interposer, _dut, _dut);
+            _dut.StatusRegister1 = 0x1C;
+            var timer = System.Diagnostics.Stopwatch.StartNew();
+
+            apiResponseDetails response = api.SendCommand(Algo_Commands.rdStatusReg1, spiApiResponseType.PrintStatus);
+
+            Assert.Equal(0x1C, response.ResponseData[0]);
+            Assert.True(timer.Elapsed.TotalMicroseconds >= 3 * 0x2500 + 0x4000, timer.Elapsed.ToString());
         }
 
         [Fact]

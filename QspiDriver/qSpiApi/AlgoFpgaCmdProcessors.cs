@@ -439,10 +439,11 @@ namespace qSpiApi
 
             uint numBytesXfer = (numberOfSlices * pageSize);
 
-            if ((pageSize % 4) != 0)
+            if (pageSize == 0 || (pageSize % 4) != 0)
             {
                 response.Fail = true;
                 response.ResponseString = "Error in expected modulo of page size";
+                return response;
             }
 
             uint operations = numBytesXfer / pageSize;
@@ -824,7 +825,7 @@ namespace qSpiApi
                         ((val & 0x00FF0000) >> 8) |
                         ((val & 0xFF000000) >> 24);
 
-            for (int dlyCnt = 0; dlyCnt < val; dlyCnt++)
+            for (long start = Stopwatch.GetTimestamp(); Stopwatch.GetElapsedTime(start).TotalMicroseconds < val; )
             {
                 if ((val & 0x00000001) == 1)
                     temp = temp >> 2;

@@ -49,6 +49,7 @@ namespace QSPI.StdOperations
         public void Run()
         {
             bool err = false;
+            _err = null;
             _parms.MainArrayProcessingCompleted = false;
             _parms.QuadModeOperationsEnabled = false;
             _parms.IsFailed_CheckWorkAroundFlag = false;
@@ -143,6 +144,7 @@ expectedChipId[0], expectedChipId[1], expectedChipId[2], expectedChipId[3], actu
             else
             {
                 _configRegDat.DutConfigData[0] = 0xFF;
+                _err += "Error in API response when attempting to read Status Register 1; ";
                 Console.WriteLine("  InitOperation.rdStatReg1() - Error in API response when attempting to read Status Register 1");
                 ret = true;
             }
@@ -165,6 +167,7 @@ expectedChipId[0], expectedChipId[1], expectedChipId[2], expectedChipId[3], actu
             else
             {
                 _configRegDat.DutConfigData[1] = 0xFF;
+                _err += "Error in API response when attempting to read Configuration Register 1; ";
                 Console.WriteLine("  InitOperation.rdCfgReg1() - Error in API response when attempting to read Configuration Register 1");
                 ret = true;
             }

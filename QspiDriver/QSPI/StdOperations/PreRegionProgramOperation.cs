@@ -90,8 +90,9 @@ namespace  QSPI.StdOperations
 
                 //Now wait for the programming to complete
                 long wrregtmo = _parms.WriteRegisterTimeoutMs;
+                System.Diagnostics.Stopwatch timer = System.Diagnostics.Stopwatch.StartNew();
                 int x;
-                for (x = 0; x < wrregtmo; x++)
+                for (x = 0; x < wrregtmo; x = (int)timer.ElapsedMilliseconds)
                 {
                     apiResponseDetails resp = _api.SendCommand(qSpiAlgoCmds.rdStatusReg1, spiApiResponseType.PrintStatus, false);
                     if (resp == null)
@@ -105,9 +106,9 @@ namespace  QSPI.StdOperations
                     int busy = (resp.ResponseData[0] & 0x01);
 
                     if (busy == 0) break; 
-                    Thread.Sleep(1000);
+                    Thread.Sleep(1);
                 }
-                if (x == wrregtmo) 
+                if (x >= wrregtmo) 
                 {
 					throw new ViperException(ErrorCodes.ProgramVerifyError, $"DUT: {_parms.DutId} Configuration Byte Programming Error");
                 }

@@ -80,7 +80,11 @@ namespace QSPI.StdOperations
             UInt32 pageSize = (UInt32)_currentRegion.SliceSizeBytes;
             UInt32 busy_timeout = (UInt32)_parms.BusyTimeoutMs;
             Console.WriteLine("    ReadOperation.Read() - _memOffset: 0x{0} ", memOffset.ToString("X8"));
-            _api.ReadData(qSpiAlgoCmds.rd4ByteAddr, memOffset, numberOfSlices, pageSize, dataSlice.Data, busy_timeout);
+            spiApiResponse apiResp = _api.ReadData(qSpiAlgoCmds.rd4ByteAddr, memOffset, numberOfSlices, pageSize, dataSlice.Data, busy_timeout);
+            if (apiResp.Fail)
+            {
+                throw new ViperException(ErrorCodes.ReadDataInvalid, $" DUT {_parms.DutId}: {apiResp.ResponseString}");
+            }
         }
 
         public void EndRange()
