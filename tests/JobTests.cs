@@ -157,14 +157,18 @@ namespace QspiDriver.Tests
             protected override object Invoke(MethodInfo method, object[] args)
             {
                 object result = method.Invoke(Api, args);
-                if (result is apiResponseDetails response && ((SQspiCommandParameters)args[0]).algoOpCommand == FailedCommand && ReadsBefore-- == 0)
+                if (result is apiResponseDetails response)
                 {
-                    response.Status = spiApiResponseStatus.Fail;
-                }
+                    string command = ((SQspiCommandParameters)args[0]).algoOpCommand;
+                    if (command == FailedCommand && ReadsBefore-- == 0)
+                    {
+                        response.Status = spiApiResponseStatus.Fail;
+                    }
 
-                if (result is apiResponseDetails status && StaysBusy && ((SQspiCommandParameters)args[0]).algoOpCommand == "rdStatusReg1")
-                {
-                    status.ResponseData[0] |= 0x01;
+                    if (StaysBusy && command == "rdStatusReg1")
+                    {
+                        response.ResponseData[0] |= 0x01;
+                    }
                 }
 
                 return result;
